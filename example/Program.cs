@@ -1,7 +1,6 @@
 namespace torleLix.PictorialLoginCtrl
 {
 	using System;
-	using System.Text;
 	using Microsoft.Ink;
 
 	/// <summary>
@@ -36,9 +35,9 @@ namespace torleLix.PictorialLoginCtrl
 
 			User user = new User();
 			user.username = "alice";
-			// There is no pen here: the signature's ink is loaded from saved data.
+			// There is no pen here: the signature's ink is loaded from ink data saved before (of an empty ink).
 			user.Signature = new Ink();
-			user.Signature.Load(Encoding.ASCII.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes("alice's strokes"))));
+			user.Signature.Load(new Ink().Save(PersistenceFormat.Base64InkSerializedFormat));
 			user.passes = new PictPass[]{NewPass(pict.pictid, 0)};
 			user.ToXML("users.xml", true);
 

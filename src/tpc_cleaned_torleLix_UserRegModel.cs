@@ -185,7 +185,7 @@ namespace torleLix.PictorialLoginCtrl
 				byte[] img = Convert.FromBase64String(simg);
 				MemoryStream ms = new MemoryStream(img);
 				_image = System.Drawing.Image.FromStream(ms);
-				ms.Close();
+				// ms stays open: the image reads from it for as long as it lives.
 			}
 		}
 		[XML.XmlIgnore]
@@ -247,7 +247,7 @@ namespace torleLix.PictorialLoginCtrl
 				FileStream reader = new FileStream(xmlfile, FileMode.Open);
 				p = (Picture[])x.Deserialize(reader);
 				reader.Close();
-			} catch {}
+			} catch(IOException) {}
 			return p;
 		}
 	}

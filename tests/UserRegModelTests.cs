@@ -91,6 +91,14 @@ namespace torleLix.PictorialLoginCtrl
 			Assert.Equal(3, picts[1].pictid);
 			Assert.Equal(p.PictPath, picts[1].PictPath);
 			Assert.Equal(5, picts[1].Image.Height);
+
+			// A stored picture's file is gone: appending another one fails and keeps the file.
+			string before = File.ReadAllText(file);
+			File.Delete(p.PictPath);
+			Picture q = new Picture();
+			q.PictPath = Png(4, 5);
+			Assert.ThrowsAny<Exception>(() => q.ToXML(file, true));
+			Assert.Equal(before, File.ReadAllText(file));
 		}
 
 		[Fact]
