@@ -34,15 +34,13 @@ namespace torleLix.PictorialLoginCtrl
 			get
 			{
 				byte[] sig = _signature.Save(PersistenceFormat.Base64InkSerializedFormat);
-				string ssig = Convert.ToBase64String(sig);
-				return ssig;
+				return Convert.ToBase64String(sig);
 			}
 			set
 			{
-				string ssig = value;
 				_signature = new Ink();
 				
-				_signature.Load(Convert.FromBase64String(ssig));
+				_signature.Load(Convert.FromBase64String(value));
 			}
 		}
 		[XML.XmlIgnore]
@@ -181,8 +179,7 @@ namespace torleLix.PictorialLoginCtrl
 			}
 			set
 			{
-				string simg = value;
-				byte[] img = Convert.FromBase64String(simg);
+				byte[] img = Convert.FromBase64String(value);
 				MemoryStream ms = new MemoryStream(img);
 				_image = System.Drawing.Image.FromStream(ms);
 				// ms stays open: the image reads from it for as long as it lives.
@@ -348,10 +345,9 @@ namespace torleLix.PictorialLoginCtrl
 					") Area=" + (4*pass2.spots[i].dx*pass2.spots[i].dy).ToString()
 				);
 
-				System.Drawing.Rectangle r;
-				r = r1;
+				System.Drawing.Rectangle r = r1;
 				r.Intersect(r2);
-				int intarea = (int)(r.Width*r.Height);
+				int intarea = r.Width*r.Height;
 				System.Diagnostics.Debug.WriteLine("Spot " + i.ToString() + " Intersection Area=" + intarea.ToString());
 				if(
 					(intarea < 0.5*(4*pass1.spots[i].dx*pass1.spots[i].dy)) ||
